@@ -13,7 +13,7 @@ namespace ap.installer.Utils
                 // Failures are swallowed so a broken link never crashes the window.
                 Process.Start(url);
             }
-            catch (Exception) { }                       
+            catch (System.Exception) { }                       
         }
     }
 }

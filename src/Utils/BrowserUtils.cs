@@ -29,7 +29,7 @@ namespace ap.installer.Utils
                 }
                 return foundProc;
             }
-            catch (Exception libException)
+            catch (System.Exception libException)
             {
                 Console.WriteLine(libException.ToString());
                 return false;

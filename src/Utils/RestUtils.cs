@@ -38,7 +38,7 @@ namespace ap.installer.Utils
                 string progRequest = JsonConvert.SerializeObject(detectReportRequest);
                 RestUtils.SendReport(progRequest, type);
             }
-            catch (Exception error)
+            catch (System.Exception error)
             {
                 Trace.WriteLine(string.Format("Failed to report progress in SendErrorEvent: {0}", error));
             }
@@ -129,7 +129,7 @@ namespace ap.installer.Utils
                 body = String.Format("{{\"Data\": {0}}}", progRequest);
                 RestUtils.SendPostRequest(url, body);
             }
-            catch (Exception error)
+            catch (System.Exception error)
             {
                 Trace.WriteLine(string.Format("Failed to report progress in SendReport: {0}", error));
             }
@@ -171,7 +171,7 @@ namespace ap.installer.Utils
                     Trace.WriteLine("response status code :" + webResponse.StatusCode);
                 }
             }
-            catch (Exception error)
+            catch (System.Exception error)
             {
                 Trace.WriteLine(string.Format("Failed to report progress in SendPostRequest: {0}", error));
 

@@ -1,0 +1,6 @@
+namespace ap.installer.Events.Model
+{
+    class CancelInstallRequestModel : CompleteInstallRequestModel
+    {
+    }
+}

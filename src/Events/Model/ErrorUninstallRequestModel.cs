@@ -1,0 +1,7 @@
+namespace ap.installer.Events.Model
+{
+    class ErrorUninstallRequestModel : CancelUninstallRequestModel
+    {
+        public string ErrorDescription { get; set; }
+    }
+}
