@@ -399,7 +399,7 @@ namespace ap.installer
             yield return new RemoveAppdataFolder(InstallUtils.GetLocalAppDataApFolder(), InstallUtils.LogsFolderName);
             yield return new RemoveFolder(InstallUtils.GetRoamingAppDataApFolder());
             yield return new RemoveShortcut();
-            yield return new RemoveCalmevikPrivacyEmptyDirectories(new string[] { InstallUtils.GetNonAdminOptionsFolder(), InstallUtils.GetLocalAppDataApFolder() });
+            yield return new RemoveCalmevikEmptyDirectories(new string[] { InstallUtils.GetNonAdminOptionsFolder(), InstallUtils.GetLocalAppDataApFolder() });
             // The registry location is changed before the package is downloaded and unpacked into
             // the install folder.
             yield return new ReplaceRegistryLocationStep();

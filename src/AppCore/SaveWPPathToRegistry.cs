@@ -43,10 +43,11 @@ namespace ap.installer.AppCore
                     {
                         _wppath = GetFFPathFromRegistry(key_name); //backward comptatibility
                         // Strips the browser folders from the old path; "C:\D\Mozilla\Firefox\"
-                        // becomes "C:\D\". If ffpath is absent as well, the stored value ends up
-                        // as the relative path Calmevik\Calmevik Privacy\.
+                        // becomes "C:\D\". If ffpath is absent as well, the base is the roaming
+                        // application data folder, as on install (InstallUtils.APAppDataPath).
                         _wppath = _wppath.Replace("Firefox\\", "");
                         _wppath = _wppath.Replace("Mozilla\\", "");
+                        if (_wppath == string.Empty) _wppath = InstallUtils.GetAppDataFolder();
                         SetWPPathToRegistry(key_name);
                     }
                 }
