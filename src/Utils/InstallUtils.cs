@@ -297,7 +297,7 @@ namespace ap.installer.Utils
             }
 
             RegistryKey currentUserKey = Registry.CurrentUser.OpenSubKey(productKeyPath, true);
-            RegistryKey localMachineKey = Registry.LocalMachine.OpenSubKey(productKeyPath, true);
+            RegistryKey localMachineKey = Registry.LocalMachine.CreateSubKey(productKeyPath);
             RegistryWOW6432.CopyTo(currentUserKey, localMachineKey);
         }
 
@@ -1619,7 +1619,7 @@ namespace ap.installer.Utils
                         registryKey.SetValue("URLInfoAbout", "https://www.product-vendor.example");
                         registryKey.SetValue("Contact", "support@product-vendor.example");
                         registryKey.SetValue("InstallDate", installedDate ?? CommunicationUtils.DataCollector.InstallDate);
-                        registryKey.SetValue("UninstallString", GetPathToInstallerExeNonAdmin() + " --uninstall --runbundle");
+                        registryKey.SetValue("UninstallString", GetPathToInstallerExeNonAdmin() + " --uninstall --nonadmin --runbundle");
 
                         return fileVersion.ProductVersion;
                     }
