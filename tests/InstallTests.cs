@@ -58,6 +58,7 @@ namespace ap.installer.Tests
                 Assert.EndsWith(" --uninstall --nonadmin --runbundle", (string)entry.GetValue("UninstallString"));
                 Assert.NotNull(Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains\calmevik.com"));
                 Assert.True(File.Exists(Path.Combine(InstallUtils.GetAppDataOptionsFolder(), StringUtils.LanguageTxtFileName)));
+                Assert.Equal(new[] { "p1", "c1" }, new[] { InstallUtils.GetPartnerId(), InstallUtils.GetCampaignId() });
             }
         }
 

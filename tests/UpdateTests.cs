@@ -76,6 +76,10 @@ namespace ap.installer.Tests
                 new UpdateInstalledRegistry(true, "--nonadmin").Perform();
                 new GenerateInstallMachineIds("--nonadmin").Perform();
                 new CreateLanguageFileStep("--nonadmin").Perform();
+                new UninstallInfoStep("--nonadmin").Perform();
+                new CreatePartnerFileStep("--nonadmin", "--partner=acme", "--campaign=spring").Perform();
+                // Enable web protection starts as a new process, which knows no partner yet.
+                CommunicationUtils.DataCollector.Partner = CommunicationUtils.DataCollector.Campaign = string.Empty;
                 string[] args = { "--enablewp", "--url=" + sandbox.Answer("package.zip", Sandbox.Package()) };
                 CommunicationUtils.CurrentScenario = CommunicationUtils.Scenarion.Install;
 
@@ -86,6 +90,8 @@ namespace ap.installer.Tests
                 Assert.False(Directory.Exists(InstallUtils.GetRoamingAppDataApFolder()));
                 Assert.Equal(CommunicationUtils.DataCollector.MachineId, Registry.LocalMachine.OpenSubKey(ProductKey).GetValue("MachineId"));
                 Assert.False(InstallUtils.IsApNonAdminInstalled());
+                Assert.Empty(InstallTests.UninstallEntries(Registry.CurrentUser));
+                Assert.Equal(new[] { "acme", "spring" }, new[] { InstallUtils.GetPartnerId(), InstallUtils.GetCampaignId() });
                 Assert.True(File.Exists(Path.Combine(InstallUtils.GetApRunFolder(), InstallUtils.ApProcessName)));
             }
         }

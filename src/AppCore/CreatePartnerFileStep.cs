@@ -6,8 +6,9 @@ using Newtonsoft.Json;
 namespace ap.installer.AppCore
 {
     /// <summary>
-    /// Writes Options/Partner.txt with the partner and campaign (from --partner= / --campaign=,
-    /// else those already known) and keeps them in the data collector.
+    /// Writes Options/Partner.txt, where InstallUtils reads it for both kinds of install, with the
+    /// partner and campaign (from --partner= / --campaign=, else those the file already holds) and
+    /// keeps them in the data collector.
     /// </summary>
     internal class CreatePartnerFileStep : IInstallationStep
     {
@@ -30,10 +31,10 @@ namespace ap.installer.AppCore
             try
             {
                 var cmd = new CmdLineArgs(_args);
-                CommunicationUtils.DataCollector.Partner = cmd.GetArgValue("partner") ?? CommunicationUtils.DataCollector.Partner;
-                CommunicationUtils.DataCollector.Campaign = cmd.GetArgValue("campaign") ?? CommunicationUtils.DataCollector.Campaign;
+                CommunicationUtils.DataCollector.Partner = cmd.GetArgValue("partner") ?? InstallUtils.GetPartnerId();
+                CommunicationUtils.DataCollector.Campaign = cmd.GetArgValue("campaign") ?? InstallUtils.GetCampaignId();
 
-                string folder = cmd.CheckArg("nonadmin") ? InstallUtils.GetAppDataOptionsFolder() : InstallUtils.GetOptionsFolder();
+                string folder = InstallUtils.GetOptionsFolder();
                 Directory.CreateDirectory(folder);
                 File.WriteAllText(Path.Combine(folder, StringUtils.PartnerTxtFileName),
                     JsonConvert.SerializeObject(new PartnerInfo

@@ -5,8 +5,8 @@ using ap.installer.Utils;
 namespace ap.installer.AppCore
 {
     /// <summary>
-    /// Deletes the product's start-menu folder (all users, or the current user's for nonadmin),
-    /// when it exists.
+    /// Deletes the product's start-menu folder (all users, or the current user's for nonadmin and
+    /// for enablewp, which replaces the per-user install), when it exists.
     /// </summary>
     internal class RemoveShortcut : IInstallationStep
     {
@@ -29,7 +29,7 @@ namespace ap.installer.AppCore
             try
             {
                 var cmd = new CmdLineArgs(_args.Length > 0 ? _args : Environment.GetCommandLineArgs());
-                string folder = cmd.CheckArg("nonadmin") ? InstallUtils.GetStartMenuPathNonAdmin() : InstallUtils.GetStartMenuPath();
+                string folder = cmd.CheckArg("nonadmin") || cmd.CheckArg("enablewp") ? InstallUtils.GetStartMenuPathNonAdmin() : InstallUtils.GetStartMenuPath();
                 if (Directory.Exists(folder))
                 {
                     Directory.Delete(folder, true);

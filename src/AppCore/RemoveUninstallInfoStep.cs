@@ -4,8 +4,9 @@ using ap.installer.Utils;
 namespace ap.installer.AppCore
 {
     /// <summary>
-    /// Removes the product's uninstall entry (HKLM, or HKCU for nonadmin) and hands the old
-    /// install date to Installed, so the update can write the new entry with it.
+    /// Removes the product's uninstall entry (HKLM, or HKCU for nonadmin and for enablewp, which
+    /// replaces the per-user install) and hands the old install date to Installed, so the update
+    /// can write the new entry with it.
     /// </summary>
     internal class RemoveUninstallInfoStep : IInstallationStep
     {
@@ -32,7 +33,7 @@ namespace ap.installer.AppCore
             try
             {
                 var cmd = new CmdLineArgs(_args.Length > 0 ? _args : Environment.GetCommandLineArgs());
-                string date = cmd.CheckArg("nonadmin") ? InstallUtils.RemoveUnInstallerNonAdmin() : InstallUtils.RemoveUnInstaller();
+                string date = cmd.CheckArg("nonadmin") || cmd.CheckArg("enablewp") ? InstallUtils.RemoveUnInstallerNonAdmin() : InstallUtils.RemoveUnInstaller();
                 Installed?.Invoke(date);
             }
             catch (System.Exception exc)
