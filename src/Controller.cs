@@ -292,7 +292,7 @@ namespace ap.installer
             // can unblock the mic and camera before anything is removed.
             yield return new RunCalmevikPrivacy(Path.Combine(InstallUtils.GetApRunFolder(),
                                                 "Calmevik-Privacy.exe"))
-            { uninstalltask = true, preprod = true, InitMessage = "Unblocking Mic and Camera" };
+            { uninstalltask = true, preprod = cmd.CheckArg("preprod"), InitMessage = "Unblocking Mic and Camera" };
 
             //a service can nto be self-deleted if is running.
             //so stop the process first

@@ -100,11 +100,12 @@ namespace ap.installer
 
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {            
-            // e.Cancelled reflects the e.Cancel flag set by the polling callback in bw_DoWork; a
-            // nonzero result from either controller selects the error page.
+            // e.Cancelled reflects the e.Cancel flag set by the polling callback in bw_DoWork; an
+            // exception in bw_DoWork or a nonzero result from either controller selects the error
+            // page.
             if (e.Cancelled)
                 SetPage(InstallerViews.InstallationCancelView);
-            else if (_OperationResult != 0)
+            else if (e.Error != null || _OperationResult != 0)
                 SetPage(InstallerViews.CustomUninstallErrorView);
             else
                 SetPage(InstallerViews.UninstallationSuccessView(ViewModel.PartnerID, ViewModel.CampaignId));

@@ -34,6 +34,11 @@ namespace ap.installer.Tests
                 Assert.Equal(Sandbox.InstallId, CommunicationUtils.DataCollector.InstallId);
                 string machineId = (string)Registry.LocalMachine.OpenSubKey(ProductKey).GetValue("MachineId");
                 Assert.Equal(Guid.Parse(machineId).ToString(), CommunicationUtils.DataCollector.MachineId);
+
+                // The link protocol the procedure registers after the services: the app's path has spaces.
+                string app = Path.Combine(InstallUtils.GetApRunFolder(), InstallUtils.ApProcessName);
+                new SaveDeepLinkingRegistry(app).Perform();
+                Assert.Equal("\"" + app + "\" \"%1\"", Registry.ClassesRoot.OpenSubKey(@"CalmevikPrivacy\shell\open\command").GetValue(""));
             }
         }
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
 using ap.installer.AppCore;
 using ap.installer.Exception;
@@ -93,10 +94,26 @@ namespace ap.installer.Tests
                 }
 
                 Assert.Equal(new[] { 2, 0 }, progress);
-                var flow = Sandbox.Requests("flow.telemetry.example/v1/event-stat/v1/event-stat?Type=InstallerFlow");
+                var flow = Sandbox.Requests("flow.telemetry.example/v1/event-stat?Type=InstallerFlow");
                 Assert.Equal(2, flow.Count);
                 Assert.All(flow, report => Assert.Contains("\"Step\":\"RemoveFolder\"", report.Value));
                 Assert.Contains("\"Done\":true", flow[1].Value);
+            }
+        }
+
+        [Fact]
+        public void ReportsGoOnWhenTheEventServiceAnswersAcceptedRatherThanOk()
+        {
+            using (var sandbox = new Sandbox())
+            {
+                sandbox.Status("flow.telemetry.example/v1/event-stat?Type=InstallerFlow&ProductID=ap&EventVersion=1", HttpStatusCode.Accepted);
+
+                for (int i = 0; i < 3; i++)
+                {
+                    CommunicationUtils.SendFlowReport("Step", "Report " + i);
+                }
+
+                Assert.Equal(3, Sandbox.Requests("flow.telemetry.example/v1/event-stat?Type=InstallerFlow").Count);
             }
         }
 

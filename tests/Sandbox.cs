@@ -37,6 +37,7 @@ namespace ap.installer.Tests
 
         private static readonly HttpListener Listener = new HttpListener();
         private static readonly Dictionary<string, Queue<byte[]>> Answers = new Dictionary<string, Queue<byte[]>>();
+        private static readonly Dictionary<string, HttpStatusCode> Statuses = new Dictionary<string, HttpStatusCode>();
         private static readonly List<KeyValuePair<string, string>> Received = new List<KeyValuePair<string, string>>();
         private static readonly Lazy<byte[]> AppBytes = new Lazy<byte[]>(CompileApp);
 
@@ -112,6 +113,7 @@ namespace ap.installer.Tests
             lock (Answers)
             {
                 Answers.Clear();
+                Statuses.Clear();
                 Received.Clear();
             }
         }
@@ -143,6 +145,17 @@ namespace ap.installer.Tests
                 Answers[path] = new Queue<byte[]>(bodies);
             }
             return ListenerUrl + path;
+        }
+
+        /// <summary>
+        /// The status the listener answers a path with, in place of 200.
+        /// </summary>
+        internal void Status(string path, HttpStatusCode status)
+        {
+            lock (Answers)
+            {
+                Statuses[path] = status;
+            }
         }
 
         /// <summary>
@@ -225,6 +238,7 @@ namespace ap.installer.Tests
                 HttpListenerContext context = Listener.GetContext();
                 string path = context.Request.Url.PathAndQuery.TrimStart('/');
                 byte[] body = Encoding.UTF8.GetBytes("{}");
+                HttpStatusCode status;
                 lock (Answers)
                 {
                     Received.Add(new KeyValuePair<string, string>(path, new StreamReader(context.Request.InputStream).ReadToEnd()));
@@ -233,8 +247,12 @@ namespace ap.installer.Tests
                     {
                         body = answers.Count > 1 ? answers.Dequeue() : answers.Peek();
                     }
+                    if (!Statuses.TryGetValue(path, out status))
+                    {
+                        status = HttpStatusCode.OK;
+                    }
                 }
-                context.Response.StatusCode = body == null ? 500 : 200;
+                context.Response.StatusCode = body == null ? 500 : (int)status;
                 context.Response.OutputStream.Write(body ?? new byte[0], 0, body == null ? 0 : body.Length);
                 context.Response.Close();
             }

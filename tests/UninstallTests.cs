@@ -35,7 +35,7 @@ namespace ap.installer.Tests
                 }, () => false);
 
                 Assert.Equal(new[] { 0, 0 }, new[] { services, rest });
-                Assert.Equal(new[] { "--preprod|--uninstalltask" }, Sandbox.RunsOf(app));
+                Assert.Equal(new[] { "--uninstalltask" }, Sandbox.RunsOf(app));
                 Assert.False(Directory.Exists(settings));
                 Assert.False(Directory.Exists(InstallUtils.GetCalmevikProgramDataFolder()));
                 Assert.False(InstallUtils.IsApInstalled());

@@ -155,9 +155,11 @@ namespace ap.installer.AppCore
             string username = string.Empty;
             try
             {
-                var searcher = new ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem");
-                var collection = searcher.Get();
-                username = (string)collection.Cast<ManagementBaseObject>().First()["UserName"];
+                using (var searcher = new ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem"))
+                using (var collection = searcher.Get())
+                {
+                    username = (string)collection.Cast<ManagementBaseObject>().First()["UserName"];
+                }
             }
             catch (ArgumentException)
             {

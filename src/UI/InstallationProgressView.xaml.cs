@@ -218,7 +218,7 @@ namespace ap.installer.UI
 
         /// <summary>
         /// Cancelled is checked first, so a cleaned-up failure (result 1 with e.Cancel set) lands
-        /// on the cancel page.
+        /// on the cancel page; an exception in the background work lands on the error page.
         /// </summary>
         void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -226,7 +226,7 @@ namespace ap.installer.UI
             {
                 SetPage(InstallerViews.InstallationCancelView);
             }
-            else if (_OperationResult != 0)
+            else if (e.Error != null || _OperationResult != 0)
             {
                 SetPage(InstallerViews.CustomInstallErrorView);
             }

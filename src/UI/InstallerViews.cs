@@ -13,6 +13,7 @@ namespace ap.installer.UI
         private static InstallationCancelView installationcancelview;
         private static InstallationProgressView installationprogressview;
         private static CustomErrorView custominstallerrorview;
+        private static CustomErrorView custominterneterrorview;
         private static ErrorView customuninstallerrorview;
         private static CustomErrorView customupdateerrorview;
         private static UninstallSuccessView uninstallsuccessview;
@@ -50,8 +51,8 @@ namespace ap.installer.UI
                 }
                 else 
                 {
-                    if (custominstallerrorview == null) custominstallerrorview = new CustomErrorView(ErrorType.InternetError);
-                    return custominstallerrorview;
+                    if (custominterneterrorview == null) custominterneterrorview = new CustomErrorView(ErrorType.InternetError);
+                    return custominterneterrorview;
                 }
             }
         }

@@ -15,16 +15,24 @@ namespace ap.installer.Utils
         {
             try
             {
-                bool foundProc = Process.GetProcessesByName("firefox").Count() > 0;
+                Process[] listed = Process.GetProcessesByName("firefox");
+                bool foundProc = listed.Count() > 0;
+                foreach (Process listedProc in listed)
+                {
+                    listedProc.Dispose();
+                }
 
                 foreach (Process currProc in Process.GetProcessesByName("firefox"))
                 {
-                    // Skips processes that ended after being listed; each wait is capped at one
-                    // second.
-                    if(!currProc.HasExited)
+                    using (currProc)
                     {
-                        currProc.Kill();
-                        currProc.WaitForExit(1000);
+                        // Skips processes that ended after being listed; each wait is capped at one
+                        // second.
+                        if(!currProc.HasExited)
+                        {
+                            currProc.Kill();
+                            currProc.WaitForExit(1000);
+                        }
                     }
                 }
                 return foundProc;
@@ -63,14 +71,16 @@ namespace ap.installer.Utils
         public static bool CheckBrowserInstalled(string browserName)
         {
             bool IsFirefoxAvailable = false;
-            RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Clients\StartMenuInternet");
-            // Case-insensitive substring match against the registered browser key names.
-            foreach (string baseKey in rk.GetSubKeyNames())
+            using (RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Clients\StartMenuInternet"))
             {
-                if (baseKey.ToLower().Contains(browserName.ToLower()))
+                // Case-insensitive substring match against the registered browser key names.
+                foreach (string baseKey in rk.GetSubKeyNames())
                 {
-                    IsFirefoxAvailable = true;
-                    break;
+                    if (baseKey.ToLower().Contains(browserName.ToLower()))
+                    {
+                        IsFirefoxAvailable = true;
+                        break;
+                    }
                 }
             }
             return IsFirefoxAvailable;

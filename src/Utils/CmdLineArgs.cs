@@ -41,7 +41,7 @@ namespace ap.installer.Utils
                     {
                         var name = a.ToLower().TrimStart(new char[] { '-', '/' });
                         // A bare flag never overwrites an earlier value for the same name.
-                        if (!_args.ContainsKey(name))
+                        if (!_args.ContainsKey(name.Trim()))
                         {
                             _args.Add(name.Trim(), String.Empty);
                         }

@@ -296,23 +296,32 @@ namespace ap.installer.Utils
                 }
             }
 
-            RegistryKey currentUserKey = Registry.CurrentUser.OpenSubKey(productKeyPath, true);
-            RegistryKey localMachineKey = Registry.LocalMachine.CreateSubKey(productKeyPath);
-            RegistryWOW6432.CopyTo(currentUserKey, localMachineKey);
+            using (RegistryKey currentUserKey = Registry.CurrentUser.OpenSubKey(productKeyPath, true))
+            using (RegistryKey localMachineKey = Registry.LocalMachine.CreateSubKey(productKeyPath))
+            {
+                RegistryWOW6432.CopyTo(currentUserKey, localMachineKey);
+            }
         }
 
         internal static bool CheckIfWebProtectionInstalled()
         {
             string productKeyPath = string.Format(@"SOFTWARE\{0}\{1}\{2}", Company, Product, "WebProtection");
-            RegistryKey key = Registry.LocalMachine.OpenSubKey(productKeyPath);
-            bool serviceExists = ServiceController.GetServices().Any(s => s.ServiceName == "bddci" || s.ServiceName == "DCIService");
-            if (key != null|| serviceExists)
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(productKeyPath))
             {
-                return true;
+                ServiceController[] services = ServiceController.GetServices();
+                bool serviceExists = services.Any(s => s.ServiceName == "bddci" || s.ServiceName == "DCIService");
+                foreach (ServiceController service in services)
+                {
+                    service.Dispose();
+                }
+                if (key != null|| serviceExists)
+                {
+                    return true;
+                }
+                else {
+                    return false;
+                }
             }
-            else {
-                return false;
-            }           
         }
 
         internal static string CreateUninstaller(string installedDate = null)
@@ -375,14 +384,16 @@ namespace ap.installer.Utils
                 {
                     if (baseRegistryKey == null)
                     {
-                        RegistryKey key = Registry.CurrentUser.CreateSubKey(UninstallRegKeyPath);
-                        if (key != null)
+                        using (RegistryKey key = Registry.CurrentUser.CreateSubKey(UninstallRegKeyPath))
                         {
-                            return CreateUninstallerInfoKeys(key, installedDate);
-                        }
-                        else
-                        {
-                            throw new System.Exception("Uninstall registry key can not be created.");
+                            if (key != null)
+                            {
+                                return CreateUninstallerInfoKeys(key, installedDate);
+                            }
+                            else
+                            {
+                                throw new System.Exception("Uninstall registry key can not be created.");
+                            }
                         }
                     }
                     else
@@ -851,6 +862,7 @@ namespace ap.installer.Utils
             catch (System.Exception e)
             {
                 Console.Write(e);
+                throw;
             }
             return null;
         }
@@ -981,7 +993,7 @@ namespace ap.installer.Utils
             var directoryInfo = new DirectoryInfo(path);
             var security = directoryInfo.GetAccessControl();
             var everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-            security.AddAccessRule(new FileSystemAccessRule(everyone, FileSystemRights.FullControl, AccessControlType.Allow));
+            security.AddAccessRule(new FileSystemAccessRule(everyone, FileSystemRights.ReadAndExecute, AccessControlType.Allow));
             directoryInfo.SetAccessControl(security);
         }
         public static string GetOptionsFolder()
@@ -1018,14 +1030,18 @@ namespace ap.installer.Utils
 
         public static bool IsVistaOrHigher()
         {
-            return SystemEnvironment.OSVersion.Platform == PlatformID.Win32NT && SystemEnvironment.OSVersion.Version.Major == 6;
+            return SystemEnvironment.OSVersion.Platform == PlatformID.Win32NT && SystemEnvironment.OSVersion.Version.Major >= 6;
         }
 
         public static string GetOSVersion()
         {
             string servicePack = SystemEnvironment.OSVersion.ServicePack;
-            object getVersion = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem").Get()
-            .OfType<ManagementObject>().Select(x => x.GetPropertyValue("Caption")).FirstOrDefault();
+            object getVersion;
+            using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
+            using (var collection = searcher.Get())
+            {
+                getVersion = collection.OfType<ManagementObject>().Select(x => { using (x) { return x.GetPropertyValue("Caption"); } }).FirstOrDefault();
+            }
             return (getVersion != null) ? getVersion.ToString() + servicePack : "Unknown";
         }
 
@@ -1367,7 +1383,7 @@ namespace ap.installer.Utils
                 key.SetValue("URL Protocol", "");
 
                 RegistryKey cmd = key.CreateSubKey("shell\\open\\command");
-                val = exePath + " %1";
+                val = "\"" + exePath + "\" \"%1\"";
                 cmd.SetValue("", val);
 
                 // Close key
@@ -1413,11 +1429,13 @@ namespace ap.installer.Utils
 
             try
             {
-                RegistryKey key = Registry.ClassesRoot.OpenSubKey(productNameWithoutSpaces);
-                if (key != null)
-                    isReged = true;
-                else
-                    isReged = false;
+                using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(productNameWithoutSpaces))
+                {
+                    if (key != null)
+                        isReged = true;
+                    else
+                        isReged = false;
+                }
             }
             catch (System.Exception ex)
             {

@@ -12,7 +12,7 @@ namespace ap.installer.Utils
 {
     public static class RestUtils
     {
-        private const string EventUrl = "https://flow.telemetry.example/v1/event-stat/v1/event-stat";
+        private const string EventUrl = "https://flow.telemetry.example/v1/event-stat";
 
         /// <summary>
         /// Send error report to the event statistics server
@@ -141,12 +141,12 @@ namespace ap.installer.Utils
             {
                 var webReq = (HttpWebRequest)WebRequest.Create(url);
 
-                var data = Encoding.ASCII.GetBytes(body);
+                var data = Encoding.UTF8.GetBytes(body);
 
                 webReq.Method = "POST";
                 webReq.ContentType = "application/json";
-                // This must be set before GetRequestStream and must equal the byte count. ASCII
-                // gives one byte per character.
+                // This must be set before GetRequestStream and must equal the byte count, which
+                // for UTF-8 can exceed the character count.
                 webReq.ContentLength = data.Length;
                 // A null proxy sends the request directly, ignoring system proxy settings.
                 webReq.Proxy = null;
@@ -155,20 +155,24 @@ namespace ap.installer.Utils
                 {
                     stream.Write(data, 0, data.Length);
                 }
-                var webResponse = (HttpWebResponse)webReq.GetResponse();
-
-                if (webResponse.StatusCode == HttpStatusCode.OK)
+                using (var webResponse = (HttpWebResponse)webReq.GetResponse())
                 {
-                    Stream responseStream = webResponse.GetResponseStream();
-
-                    if (responseStream != null)
+                    if (webResponse.StatusCode == HttpStatusCode.OK)
                     {
-                        return new StreamReader(responseStream).ReadToEnd();
+                        Stream responseStream = webResponse.GetResponseStream();
+
+                        if (responseStream != null)
+                        {
+                            using (var reader = new StreamReader(responseStream))
+                            {
+                                return reader.ReadToEnd();
+                            }
+                        }
                     }
-                }
-                else
-                {
-                    Trace.WriteLine("response status code :" + webResponse.StatusCode);
+                    else
+                    {
+                        Trace.WriteLine("response status code :" + webResponse.StatusCode);
+                    }
                 }
             }
             catch (System.Exception error)

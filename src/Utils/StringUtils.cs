@@ -68,7 +68,7 @@ namespace ap.installer.Utils
         /// <summary>
         /// Sandbox Preprod ALRIFEN
         /// </summary>
-        public const string StagingEventFlowURL = ALRIFENDomain + "/v1/event-stat";
+        public const string StagingEventFlowURL = StagingCloudflowCalmevikDomain + "/v1/event-stat";
 
         /// <summary>
         /// Sand Box Cloud flow Domain
@@ -86,7 +86,7 @@ namespace ap.installer.Utils
         /// <summary>
         /// Flow Domain
         /// </summary>
-        public const string FlowCalmevikDomain = "https://flow.vendor.example/v1/event-stat";
+        public const string FlowCalmevikDomain = "https://flow.vendor.example";
         public const string EventURLFlow = FlowCalmevikDomain + "/v1/event-stat";
        
    
