@@ -32,8 +32,8 @@ namespace ap.installer
             var cmdArgs = new CmdLineArgs(args);
 
             //command line args
-            bool bSlient = cmdArgs.CheckArg("silent");
-            bool bPrepProd = cmdArgs.CheckArg("preprod");
+            bool bSilent = cmdArgs.CheckArg("silent");
+            bool bPreProd = cmdArgs.CheckArg("preprod");
             bool bRunBundle = cmdArgs.CheckArg("runbundle");
             string geoArg = string.Empty;
             bool bProductFeatures = cmdArgs.CheckArg("featureassistant");
@@ -79,8 +79,8 @@ namespace ap.installer
             // launched a second time.
             yield return new RunCalmevikPrivacy(Path.Combine(InstallUtils.GetApRunFolderNonAdmin(), "Calmevik-Privacy.exe"))
             {
-                silent = bSlient,
-                preprod = bPrepProd,
+                silent = bSilent,
+                preprod = bPreProd,
                 install = true,
             geo = geoArg,
                 InitMessage = $"Applying Selected Configuration ..."
@@ -90,8 +90,8 @@ namespace ap.installer
             // and report.
             yield return new RunCalmevikPrivacy(Path.Combine(InstallUtils.GetApRunFolderNonAdmin(), "Calmevik-Privacy.exe"))
             {
-                silent = bSlient,
-                preprod = bPrepProd,
+                silent = bSilent,
+                preprod = bPreProd,
                 afterinstall = true,
                 featureassistant = bProductFeatures,
                 WaitForExit = false,
@@ -122,7 +122,7 @@ namespace ap.installer
             Trace.WriteLine($"AsUser={asUser}");
 
             var cmdArgs = new CmdLineArgs(args);
-            bool bPrepProd = cmdArgs.CheckArg("preprod");
+            bool bPreProd = cmdArgs.CheckArg("preprod");
             string userNameArg = string.Empty;
             if (cmdArgs.CheckArg("username")) { userNameArg = cmdArgs.GetArgValue("username"); }
 
@@ -160,7 +160,7 @@ namespace ap.installer
             yield return new RunCalmevikPrivacy(Path.Combine(InstallUtils.GetApRunFolderNonAdmin(), "Calmevik-Privacy.exe"))
             {
                 silent = true,
-                preprod = bPrepProd,
+                preprod = bPreProd,
                 update = true,
                 InitMessage = $"Applying update for distributed components..."
             };
@@ -169,7 +169,7 @@ namespace ap.installer
             // account.
             yield return new RunCalmevikPrivacy(Path.Combine(InstallUtils.GetApRunFolderNonAdmin(), "Calmevik-Privacy.exe"), "")
             {
-                preprod = bPrepProd,
+                preprod = bPreProd,
                 AsUser = asUser,
                 afterupdate = true,
                 WaitForExit = false,

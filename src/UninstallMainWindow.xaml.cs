@@ -206,12 +206,12 @@ namespace ap.installer
             // transform.
             if (!_isDirect)
             {
-                var gm = PresentationSource.FromVisual(MainGrid).CompositionTarget.TransformToDevice;
-                var dpi = new ScaleTransform(1 / gm.M11, 1 / gm.M22);
+                var dpiXY = PresentationSource.FromVisual(MainGrid).CompositionTarget.TransformToDevice;
+                var scale_trans = new ScaleTransform(1 / dpiXY.M11, 1 / dpiXY.M22);
 
-                if (dpi.CanFreeze)
-                    dpi.Freeze();
-                MainGrid.LayoutTransform = dpi;
+                if (scale_trans.CanFreeze)
+                    scale_trans.Freeze();
+                MainGrid.LayoutTransform = scale_trans;
 
             }
         }

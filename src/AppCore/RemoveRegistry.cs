@@ -101,8 +101,8 @@ namespace ap.installer.AppCore
         public void RemoveFromTruestedSiteURL()
         {
             string HKeyUserRoot = @"HKEY_USERS\" + GetUserSID();
-            string HKeyUserRunPath = GetUserSID() + @"\Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains\";
-            using (RegistryKey key = Registry.Users.OpenSubKey(HKeyUserRunPath, true))
+            string HKeyUserDomainsPath = GetUserSID() + @"\Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains\";
+            using (RegistryKey key = Registry.Users.OpenSubKey(HKeyUserDomainsPath, true))
             {
                 if (key != null)
                 {

@@ -123,8 +123,8 @@ namespace ap.installer.UI
          {
              try
              {
-                 string privacyTempDir = InstallUtils.GetOptionsFolder();
-                 string partnerFilePath = Path.Combine(privacyTempDir, "Partner.txt");
+                 string optionsFolder = InstallUtils.GetOptionsFolder();
+                 string partnerFilePath = Path.Combine(optionsFolder, "Partner.txt");
                  // When the file is missing, both IDs stay empty strings.
                  if (File.Exists(partnerFilePath))
                  {
@@ -158,8 +158,8 @@ namespace ap.installer.UI
          {
              try
              {
-                 string privacyTempDir = InstallUtils.GetOptionsFolder();
-                 string uninstallInfoFile = Path.Combine(privacyTempDir, "uninstallInfo.txt");
+                 string optionsFolder = InstallUtils.GetOptionsFolder();
+                 string uninstallInfoFile = Path.Combine(optionsFolder, "uninstallInfo.txt");
                  if (File.Exists(uninstallInfoFile))
                  {
                      string content = File.ReadAllText(uninstallInfoFile);

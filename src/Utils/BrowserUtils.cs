@@ -70,7 +70,7 @@ namespace ap.installer.Utils
 
         public static bool CheckBrowserInstalled(string browserName)
         {
-            bool IsFirefoxAvailable = false;
+            bool isInstalled = false;
             using (RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Clients\StartMenuInternet"))
             {
                 // Case-insensitive substring match against the registered browser key names.
@@ -78,12 +78,12 @@ namespace ap.installer.Utils
                 {
                     if (baseKey.ToLower().Contains(browserName.ToLower()))
                     {
-                        IsFirefoxAvailable = true;
+                        isInstalled = true;
                         break;
                     }
                 }
             }
-            return IsFirefoxAvailable;
+            return isInstalled;
         }
     }
 }

@@ -178,8 +178,8 @@ namespace ap.installer.Utils
                         {
                             if (regKey != null)
                             {
-                                bool year = (string)regKey.GetValue("DisplayName") == Product;
-                                if (year == true)
+                                bool found = (string)regKey.GetValue("DisplayName") == Product;
+                                if (found == true)
                                 {
                                     fdate = (string)regKey.GetValue("InstallDate");
                                     
@@ -537,15 +537,15 @@ namespace ap.installer.Utils
 
         internal static string GetCalmevikAppDataFolder()
         {
-            string uiculturepath = SystemEnvironment.GetFolderPath(SystemEnvironment.SpecialFolder.ApplicationData);
-            string apppath = string.Format(@"{0}/{1}", uiculturepath, Company);
+            string userdata = SystemEnvironment.GetFolderPath(SystemEnvironment.SpecialFolder.ApplicationData);
+            string apppath = string.Format(@"{0}/{1}", userdata, Company);
             return apppath;
         }
 
         public static string GetCalmevikProgramDataFolder()
         {
-            string uiculturepath = SystemEnvironment.GetFolderPath(SystemEnvironment.SpecialFolder.CommonApplicationData);
-            string apppath = string.Format(@"{0}/{1}", uiculturepath, Company);
+            string programdata = SystemEnvironment.GetFolderPath(SystemEnvironment.SpecialFolder.CommonApplicationData);
+            string apppath = string.Format(@"{0}/{1}", programdata, Company);
             return apppath;
         }
 
@@ -763,10 +763,10 @@ namespace ap.installer.Utils
         
         public static string GetMachineId()
         {
-            string productKeyPath = string.Format(@"SOFTWARE\Microsoft\Cryptography");
+            string cryptographyKeyPath = string.Format(@"SOFTWARE\Microsoft\Cryptography");
             string id = string.Empty;
 
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(productKeyPath))
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(cryptographyKeyPath))
             {
                 if (key != null)
                 {
@@ -998,8 +998,8 @@ namespace ap.installer.Utils
         }
         public static string GetOptionsFolder()
         {
-            string uiculturepath = SystemEnvironment.GetFolderPath(SystemEnvironment.SpecialFolder.CommonApplicationData);
-            string apppath = string.Format(@"{0}/{1}/{2}/Options", uiculturepath, Company, Product);
+            string programdata = SystemEnvironment.GetFolderPath(SystemEnvironment.SpecialFolder.CommonApplicationData);
+            string apppath = string.Format(@"{0}/{1}/{2}/Options", programdata, Company, Product);
             return apppath;
         }
 
@@ -1047,15 +1047,15 @@ namespace ap.installer.Utils
 
         internal static string GetApProgramDataFolder()
         {
-            string uiculturepath = SystemEnvironment.GetFolderPath(SystemEnvironment.SpecialFolder.CommonApplicationData);
-            string apppath = string.Format(@"{0}/{1}/{2}", uiculturepath, Company, Product);
+            string programdata = SystemEnvironment.GetFolderPath(SystemEnvironment.SpecialFolder.CommonApplicationData);
+            string apppath = string.Format(@"{0}/{1}/{2}", programdata, Company, Product);
             return apppath;
         }
 
         internal static string GetSearchProgramDataFolder()
         {
-            string uiculturepath = SystemEnvironment.GetFolderPath(SystemEnvironment.SpecialFolder.CommonApplicationData);
-            string apppath = string.Format(@"{0}/{1}/{2}", uiculturepath, Company, SearchFolderName);
+            string programdata = SystemEnvironment.GetFolderPath(SystemEnvironment.SpecialFolder.CommonApplicationData);
+            string apppath = string.Format(@"{0}/{1}/{2}", programdata, Company, SearchFolderName);
             return apppath;
         }
 
@@ -1720,13 +1720,13 @@ namespace ap.installer.Utils
 
         public static string GetCampaignId()
         {
-            string partnerId = String.Empty;
+            string campaignId = String.Empty;
             var partnerInfo = GetInstallPartnerInfo();
             if (partnerInfo != null)
             {
-                partnerId = partnerInfo.Campaign;
+                campaignId = partnerInfo.Campaign;
             }
-            return partnerId;
+            return campaignId;
         }
 
     }
