@@ -192,9 +192,6 @@ namespace ap.installer
 
             yield return new UnzipStep(Path.Combine(tempFolder, "CalmevikPrivacy.zip"), InstallUtils.GetInstallFolder());
 
-
-            installedDate = null;
-
             yield return new CreateConfigFile(args);
 
             yield return new ChangePlatformInfoFileStep(args);

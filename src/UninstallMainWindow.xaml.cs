@@ -160,7 +160,7 @@ namespace ap.installer
             // Runs on the UI thread because RunWorkerAsync was called from it, so controls can be
             // set directly.
             ProgressBar1.Value = e.ProgressPercentage;
-            ViewModel.UninstallMessage = string.Format("{0}",(string)e.UserState);
+            ViewModel.UninstallMessage = string.Format("{0}", e.UserState);
         }
 
         public void SetPage(System.Windows.Controls.UserControl page)

@@ -17,7 +17,7 @@ namespace ap.installer.AppCore
 
         public void Init()
         {
-            CommunicationUtils.SendFlowReport(StepName, string.Format("Marking the following registry for removal"), false);
+            CommunicationUtils.SendFlowReport(StepName, "Marking the following registry for removal", false);
         }
 
         public void Perform()
@@ -39,7 +39,7 @@ namespace ap.installer.AppCore
         /// </summary>
         public void RemoveFromWowNode()
         {
-            var key_name = string.Format(@"SOFTWARE\Wow6432Node\");
+            var key_name = @"SOFTWARE\Wow6432Node\";
             using (var key = Registry.LocalMachine.OpenSubKey(key_name, true))
             {
                 if (key != null)
@@ -59,7 +59,7 @@ namespace ap.installer.AppCore
 
         public void RemoveFromUrlAclInfo()
         {
-            var key_name = string.Format(@"SYSTEM\CurrentControlSet\services\HTTP\Parameters\UrlAclInfo");
+            var key_name = @"SYSTEM\CurrentControlSet\services\HTTP\Parameters\UrlAclInfo";
             using (var key = Registry.LocalMachine.OpenSubKey(key_name, true))
             {
                 if (key != null)
@@ -81,7 +81,6 @@ namespace ap.installer.AppCore
         {
             // The hive is reached through HKEY_USERS\<SID> rather than HKCU, so an installer
             // running under another account still edits the desktop user's Run key.
-            string HKeyUserRoot = @"HKEY_USERS\" + GetUserSID();
             string HKeyUserRunPath = GetUserSID() + @"\Software\Microsoft\Windows\CurrentVersion\Run";
             using (RegistryKey key = Registry.Users.OpenSubKey(HKeyUserRunPath, true))
             {
@@ -100,7 +99,6 @@ namespace ap.installer.AppCore
         
         public void RemoveFromTruestedSiteURL()
         {
-            string HKeyUserRoot = @"HKEY_USERS\" + GetUserSID();
             string HKeyUserDomainsPath = GetUserSID() + @"\Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Domains\";
             using (RegistryKey key = Registry.Users.OpenSubKey(HKeyUserDomainsPath, true))
             {

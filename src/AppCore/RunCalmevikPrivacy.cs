@@ -75,7 +75,7 @@ namespace ap.installer.AppCore
                             {
                                 string geo = (string)prop.GetValue(this, null);
                                 if (geo != null)
-                                    sb.AppendFormat("--{0}={1} ", prop.Name, geo.ToString());
+                                    sb.AppendFormat("--{0}={1} ", prop.Name, geo);
                             }
                             catch
                             { }

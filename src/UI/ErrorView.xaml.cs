@@ -26,8 +26,8 @@ namespace ap.installer.UI
             this.errorType = errorType;
             InitializeComponent();
             this.CustomizeErrorView();
-            this.DialogHeader.MinimizeButtonClicked += new InstallerHeader.ButtonClickedEventHandler(DialogHeader_MinimizeButtonClicked);
-            this.DialogHeader.CloseButtonClicked += new InstallerHeader.ButtonClickedEventHandler(DialogHeader_CloseButtonClicked);
+            this.DialogHeader.MinimizeButtonClicked += DialogHeader_MinimizeButtonClicked;
+            this.DialogHeader.CloseButtonClicked += DialogHeader_CloseButtonClicked;
         }
 
         private void CustomizeErrorView()

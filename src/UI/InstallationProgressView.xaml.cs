@@ -126,7 +126,7 @@ namespace ap.installer.UI
            worker = new BackgroundWorker();
 
            worker.WorkerSupportsCancellation = true;      
-           CommunicationUtils.ReportProgress +=  new CommunicationUtils.ProgressHandler(CommunicationUtils_ReportProgress);
+           CommunicationUtils.ReportProgress += CommunicationUtils_ReportProgress;
            worker.WorkerReportsProgress = true;
            worker.DoWork += bw_DoWork;
            worker.ProgressChanged += progressReport;
@@ -213,7 +213,7 @@ namespace ap.installer.UI
         void progressReport(object sender, ProgressChangedEventArgs e)
         {
             ProgressBar1.Value = e.ProgressPercentage;
-            ViewModel.ProgressMessage = string.Format("{0}", (string)e.UserState);
+            ViewModel.ProgressMessage = string.Format("{0}", e.UserState);
         }
 
         /// <summary>

@@ -13,18 +13,18 @@ namespace ap.installer.UI
         {
             InitializeComponent();
             // DialogHeader exists only after InitializeComponent, so handlers are attached here.
-            DialogHeader.MinimizeButtonClicked += new InstallerHeader.ButtonClickedEventHandler(DialogHeader_MinimizeButtonClicked);
-            DialogHeader.CloseButtonClicked += new InstallerHeader.ButtonClickedEventHandler(DialogHeader_CloseButtonClicked);
+            DialogHeader.MinimizeButtonClicked += DialogHeader_MinimizeButtonClicked;
+            DialogHeader.CloseButtonClicked += DialogHeader_CloseButtonClicked;
         }
 
         private void CloseButton_Click(Object sender, RoutedEventArgs e)
         {
-            ((Window)Application.Current.MainWindow).Close();
+            Application.Current.MainWindow.Close();
         }
 
         private void DialogHeader_CloseButtonClicked(Object sender, EventArgs e)
         {
-            ((Window)Application.Current.MainWindow).Close();
+            Application.Current.MainWindow.Close();
         }
 
         private void DialogHeader_MinimizeButtonClicked(Object sender, EventArgs e)

@@ -92,7 +92,7 @@ namespace ap.installer.UI
              try
              {
                     // Read from the 64/32-bit view that matches this process, under HKLM.
-                    string regKey = string.Format(@"SOFTWARE\Calmevik\Calmevik Privacy");
+                    string regKey = @"SOFTWARE\Calmevik\Calmevik Privacy";
                     using (RegistryKey calmevikKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regKey))
                     {
                       if (calmevikKey != null)

@@ -284,7 +284,6 @@ namespace ap.installer.Utils
         internal static void ReplaceRegistryForNonadminToAdmin()
         {
             string productKeyPath = string.Format(@"SOFTWARE\{0}\{1}", Company, Product);
-            int installed = 0;
 
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(productKeyPath, true))
             {
@@ -763,7 +762,7 @@ namespace ap.installer.Utils
         
         public static string GetMachineId()
         {
-            string cryptographyKeyPath = string.Format(@"SOFTWARE\Microsoft\Cryptography");
+            string cryptographyKeyPath = @"SOFTWARE\Microsoft\Cryptography";
             string id = string.Empty;
 
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(cryptographyKeyPath))
