@@ -13,9 +13,6 @@ namespace ap.installer
     /// </summary>
     public partial class UninstallMainWindow : Window
     {
-        /// <summary>
-        /// Written on the worker thread and read in worker_RunWorkerCompleted; 0 means success.
-        /// </summary>
         private BackgroundWorker worker;
         
         private UninstallMainWindowViewModel viewModel;
@@ -137,6 +134,9 @@ namespace ap.installer
             }
         }
 
+        /// <summary>
+        /// Written on the worker thread and read in worker_RunWorkerCompleted; 0 means success.
+        /// </summary>
         int _OperationResult = 0;
 
         int _TotalSteps = 0;

@@ -10,9 +10,6 @@ namespace ap.installer.AppCore
     /// </summary>
     internal class UpdateBitDefenderService : IInstallationStep
     {
-        private const string ServiceName = "DCIService";
-        private const string DriverName = "bddci";
-
         private string _folder;
         private bool _beforeUpdate;
         private string[] _args;
@@ -37,13 +34,13 @@ namespace ap.installer.AppCore
             {
                 if (_beforeUpdate)
                 {
-                    new ExecuteCommandStep(StringUtils.SCEXEName, "stop", ServiceName) { HideWindow = true }.Perform();
-                    new ExecuteCommandStep(StringUtils.SCEXEName, "stop", DriverName) { HideWindow = true }.Perform();
+                    new ExecuteCommandStep(StringUtils.SCEXEName, "stop", InstallBitDefenderService.ServiceName) { HideWindow = true }.Perform();
+                    new ExecuteCommandStep(StringUtils.SCEXEName, "stop", InstallBitDefenderService.DriverName) { HideWindow = true }.Perform();
                 }
                 else
                 {
                     InstallUtils.GenerateWebProtectionRegistry(new CmdLineArgs(_args).CheckArg("preprod"));
-                    new ExecuteCommandStep(StringUtils.SCEXEName, "start", ServiceName) { HideWindow = true }.Perform();
+                    new ExecuteCommandStep(StringUtils.SCEXEName, "start", InstallBitDefenderService.ServiceName) { HideWindow = true }.Perform();
                 }
             }
             catch (ap.installer.Exception.ExecuteCommandException exc)
