@@ -83,7 +83,7 @@ namespace ap.installer
                 preprod = bPreProd,
                 install = true,
             geo = geoArg,
-                InitMessage = $"Applying Selected Configuration ..."
+                InitMessage = "Applying Selected Configuration ..."
             };
 
             // The second run is left running, with WaitForExit false, so the installer can finish
@@ -95,7 +95,7 @@ namespace ap.installer
                 afterinstall = true,
                 featureassistant = bProductFeatures,
                 WaitForExit = false,
-                InitMessage = $"Launching AP after install ..."
+                InitMessage = "Launching AP after install ..."
             };
 
             // Any one of the thank-you switches is enough to open the page.
@@ -162,7 +162,7 @@ namespace ap.installer
                 silent = true,
                 preprod = bPreProd,
                 update = true,
-                InitMessage = $"Applying update for distributed components..."
+                InitMessage = "Applying update for distributed components..."
             };
 
             // Launched without waiting, and as the user when the updater runs as the system
@@ -174,7 +174,7 @@ namespace ap.installer
                 afterupdate = true,
                 WaitForExit = false,
                 UserName = userNameArg,
-                InitMessage = $"Launching AP after update..."
+                InitMessage = "Launching AP after update..."
             };
 
             yield return new ReportInstallationResultStep(ReportInstallationResultStep.InstallState.Ok);
